@@ -666,9 +666,9 @@ namespace vmBoot
             lblQuePasa.Text = "Verifying";
             pgbSend.Value = 6;
             Application.DoEvents();
-            // This second pass calls zWriteAll again with the write page numbers. A failure here
-            // or in any earlier step returns without calling zEnd.
-            if (zWriteAll())
+            // Verifies every block written. A failure here or in any earlier step returns without
+            // calling zEnd.
+            if (zVerifyAll())
             {
                 lblQuePasa.Text = "Program Verified";
                 pgbSend.Value = 7;
