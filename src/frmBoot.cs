@@ -285,12 +285,19 @@ namespace vmBoot
         {
             ftdi.zClear();
 
-            // Both boxes must hold hex. Non-hex text throws here, and a page above 0xff throws in
-            // stuffBlock.
-            int pg = Convert.ToInt32(cboPage.Text,16);
-            int ad = Convert.ToInt32(cboAddress.Text,16); 
+            // Both boxes must hold hex, the page at most ff and the address in the page.
+            try
+            {
+                int pg = Convert.ToInt32(cboPage.Text,16);
+                int ad = Convert.ToInt32(cboAddress.Text,16); 
 
-            bool bnk = stuffBlock(pg, ad);             // stuff data block
+                bool bnk = stuffBlock(pg, ad);             // stuff data block
+            }
+            catch (Exception)
+            {
+                MessageBox.Show("Invalid page or address");
+                return;
+            }
 
             ftdi.zSend(blk_msg, cnt + 6, true);              // send with data
             byte rsp = ftdi.zCharResponse(200);          // check compare response
@@ -313,13 +320,21 @@ namespace vmBoot
 
             var rsp = new byte[32];
 
-            int pg = Convert.ToInt32(cboPage.Text, 16);
-            int ad = Convert.ToInt32(cboAddress.Text, 16);
+            try
+            {
+                int pg = Convert.ToInt32(cboPage.Text, 16);
+                int ad = Convert.ToInt32(cboAddress.Text, 16);
 
-            // The verify page is the typed page less 0x20, so "fc" sends 0xdc.
-            pg -= 0x20;
+                // The verify page is the typed page less 0x20, so "fc" sends 0xdc.
+                pg -= 0x20;
 
-            bool bnk = stuffBlock(pg, ad);             // stuff data block
+                bool bnk = stuffBlock(pg, ad);             // stuff data block
+            }
+            catch (Exception)
+            {
+                MessageBox.Show("Invalid page or address");
+                return;
+            }
 
             ftdi.zSend(blk_msg, cnt + 6, true);              // send with data
             byte rsb = ftdi.zCharResponse(200);          // check compare response
@@ -374,6 +389,7 @@ namespace vmBoot
             if (ftdi.zOpen())
             {
             }
+            else MessageBox.Show("Could not open USB device");
         }
 
         private void butLoad_Click(object sender, System.EventArgs e)
@@ -542,9 +558,9 @@ namespace vmBoot
                         byte rsb = ftdi.zCharResponse(100);
                         if (rsb != 6) { wrr = false; break; }
                         uint m = ftdi.zResponse(ref rp2, 100, 10);
-                        // After the 6, the next reply must also start with 6 for the block to
-                        // pass.
-                        if (rp2[0] != 6) { wrr = false; break; }
+                        // After the 6, the next reply must also come and start with 6 for the
+                        // block to pass.
+                        if (m == 0 || rp2[0] != 6) { wrr = false; break; }
                     }
                 }
                 if (!wrr)
@@ -696,7 +712,7 @@ namespace vmBoot
                 zDelaySec(1);
                 pgbSend.Visible = false;
             }
-            else { }
+            else MessageBox.Show("Could not return to normal mode");
         }
 
         private void butHelp_Click(object sender, System.EventArgs e)

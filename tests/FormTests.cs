@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -117,6 +118,23 @@ namespace vmBoot.Tests
                 Assert.True((bool)s.Call("zRead"));
                 Assert.Equal("8.47", s.Get("lblVarVer").Text);
                 Assert.Equal(global.checksum.ToString("X4"), s.Get("lblVarCS").Text);
+            }
+        }
+
+        [Fact]
+        public void Program_StopsWhenTheUnitLosesAWrite()
+        {
+            global.zGetS19(Shown.Firmware());
+            using (var s = new Shown())
+            {
+                var hidden = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+                object dev = typeof(ftdi).GetField("dev", hidden).GetValue(null);
+                object unit = dev.GetType().GetField("unit", hidden).GetValue(dev);
+                unit.GetType().GetField("badPage", hidden).SetValue(unit, 0xe0);
+                s.Click("butRead_Click");
+                s.Answering(() => s.Click("butProgram_Click"));
+                Assert.Equal(new[] { "Verify failed at page 192 address 36864" }, s.messages);
+                Assert.Equal("Verifying", s.Get("lblQuePasa").Text);
             }
         }
 

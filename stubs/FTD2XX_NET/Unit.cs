@@ -11,6 +11,7 @@ namespace FTD2XX_NET
         private readonly byte[][] flash = new byte[6][];   // 16 KiB at 0x8000-0xbfff a page
         private bool loader = false;                        // boot loader mode, else normal mode
         private bool resetAsked = false;                    // a reset was answered, 'y' awaited
+        internal int badPage = -1;                          // a page whose writes are lost; only a test sets it
 
         public Unit()
         {
@@ -90,7 +91,7 @@ namespace FTD2XX_NET
             int w = Array.IndexOf(pages, pg);
             if (w >= 0)
             {
-                Array.Copy(msg, 6, flash[w], ad, count);
+                if (pg != badPage) Array.Copy(msg, 6, flash[w], ad, count);
                 return new byte[] { 6, 0x3e };
             }
             int v = Array.IndexOf(pages, pg + 0x20);
