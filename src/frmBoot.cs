@@ -101,11 +101,7 @@ namespace vmBoot
             bool bnk = false;   // data contains actual data
 
             int nh = 0x2800;
-            int ada = ad;
             byte pga = Convert.ToByte(pg);
-            // Takes 0x2000 off the count word, leaving 0x800 = cnt data bytes. The checksum then
-            // covers those plus the 6 header bytes, which is the whole 2054-byte message.
-            int ria = nh - 0x2000;
             
             // The lookup uses the page ORed with 0xe0. Verify pages are 0x20 lower (0xdc-0xdf,
             // 0xc0, 0xdb), so they read the same file rows as write pages 0xfc-0xff, 0xe0 and
@@ -113,7 +109,7 @@ namespace vmBoot
             pg |= 0xe0;
 
             stuffWord(nh, 0, ref blk_msg);      // add 2 bytes of count
-            stuffWord(ada, 2, ref blk_msg);     // add 2 bytes of address
+            stuffWord(ad, 2, ref blk_msg);      // add 2 bytes of address
             blk_msg[4] = pga;                   // add page
 
             int j = 6;
@@ -132,7 +128,9 @@ namespace vmBoot
                 }
             }
 
-            blk_msg[5] = checkSum(blk_msg, ria + 6);      // add checksum
+            // The count word less 0x2000 is the cnt data bytes. The checksum covers those plus
+            // the 6 header bytes, which is the whole 2054-byte message.
+            blk_msg[5] = checkSum(blk_msg, cnt + 6);      // add checksum
 
             return bnk;             // contains actual data
         }
@@ -151,8 +149,7 @@ namespace vmBoot
             if (tmp < 0) tmp += 6;
             if (tmp < 0) tmp = 4;
             int rg = ad - 0x8000;
-            int bx = (tmp * 128) + (rg >> 7);
-            return bx;
+            return (tmp * 128) + (rg >> 7);
         }
         /// <summary>
         /// Stuff word at index
@@ -206,8 +203,6 @@ namespace vmBoot
         }
         private bool zErase()
         {
-            var rsp = new byte[32];
-
             ftdi.zClear();
             ers_msg[5] = checkSum(ers_msg, 6);
             ftdi.zSend(ers_msg, 6, true);                     // erase flash
@@ -291,7 +286,7 @@ namespace vmBoot
                 int pg = Convert.ToInt32(cboPage.Text,16);
                 int ad = Convert.ToInt32(cboAddress.Text,16); 
 
-                bool bnk = stuffBlock(pg, ad);             // stuff data block
+                stuffBlock(pg, ad);                        // stuff data block
             }
             catch (Exception)
             {
@@ -328,7 +323,7 @@ namespace vmBoot
                 // The verify page is the typed page less 0x20, so "fc" sends 0xdc.
                 pg -= 0x20;
 
-                bool bnk = stuffBlock(pg, ad);             // stuff data block
+                stuffBlock(pg, ad);                        // stuff data block
             }
             catch (Exception)
             {
@@ -491,7 +486,7 @@ namespace vmBoot
             // hundredths, so 0x03, 0x4F gives 847, shown as "8.47".
             if (n == 7)
             {
-                double d = rsp[3]; d = rsp[3]; d *= 256; d += rsp[4];
+                double d = rsp[3]; d *= 256; d += rsp[4];
                 lblVarVer.Text = (d / 100.0).ToString("0.00");   // this is what we are running
                 // DASCAM units at 847 or above take the cks_mod_d request.
                 if (global.unit_type == "DASCAM" && d >= 847)
@@ -717,9 +712,8 @@ namespace vmBoot
 
         private void butHelp_Click(object sender, System.EventArgs e)
         {
-            string s = "Help.txt";
             // Relative path, resolved from the working directory.
-            System.Diagnostics.Process.Start("notepad.exe", s);
+            System.Diagnostics.Process.Start("notepad.exe", "Help.txt");
         }
 
         #endregion
