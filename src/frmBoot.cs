@@ -305,7 +305,7 @@ namespace vmBoot
             }
             else
             {
-                MessageBox.Show("Resonse = " + Convert.ToInt32(rsp).ToString());
+                MessageBox.Show("Resonse = " + rsp.ToString());
             }
         }
 
@@ -348,13 +348,13 @@ namespace vmBoot
                 {
                     string ss = "";
                     for (int i = 0; i < n; i++)
-                        ss += Convert.ToString(Convert.ToInt32(rsp[i]), 16) + ",";
+                        ss += Convert.ToString(rsp[i], 16) + ",";
                     MessageBox.Show("Verify failed: " + ss);
                 }
             }
             else
             {
-                MessageBox.Show("Resonse = " + Convert.ToInt32(rsb).ToString());
+                MessageBox.Show("Resonse = " + rsb.ToString());
             }
         }
 
